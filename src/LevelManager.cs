@@ -167,7 +167,7 @@ public class LevelManager : MonoBehaviour
             {
                 if (gameStarted == true)
                 {
-                    GameOver(false);
+                    GameOver(true);
 
                     InfoDisplayer.Instance.Display("Busted!");
                 }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+//The camera that shows the cars in the car selection menu
+public class CameraCarSelection : MonoBehaviour
+{
+}
