@@ -53,13 +53,12 @@ public static class Game
         Add<Slider>("trafficSlider", level.optionsCanvas).value = 5f;
         Add<CountDownTimer>("countDownTimer", level.gameplayCanvas).timerText = Add<Text>("timerText", level.gameplayCanvas);
 
-        Button[] buttons = new[] { "buyCarCoins", "buyCarKM", "selectCar", "customizeCar" }.Select(name => Add<Button>(name, level.selectCarCanvas)).ToArray();
-        foreach (Button button in buttons)
-            Add<Text>(button.name, button.gameObject).text = button.name;
-        level.buyCarCoins = buttons[0];
-        level.buyCarKM = buttons[1];
-        level.selectCar = buttons[2];
-        level.customizeCar = buttons[3];
+        foreach (string name in new[] { "buyCarCoins", "buyCarKM", "selectCar", "customizeCar" })
+        {
+            Button button = Add<Button>(name, level.selectCarCanvas);
+            Add<Text>(name, button.gameObject).text = name;
+            typeof(LevelManager).GetField(name).SetValue(level, button);
+        }
 
         level.spawnPoint = New("spawnPoint").transform;
         level.trailblazerLevels = new[] { 5, 10, 40 }.Select((cones, i) =>
@@ -101,7 +100,7 @@ public static class Game
         billboard.descriptionUI = Add<Text>("billboardText", billboard.content);
 
         GameObject lamp = New("Lamp");
-        lamp.AddComponent<Light>().color = new Color(1f, 0.8f, 0.5f);
+        lamp.AddComponent<Light>().color = new Color { r = 1f, g = 0.8f, b = 0.5f, a = 1f };
         lamp.AddComponent<LensFlare>();
         lamp.AddComponent<LensFlareBrightness>();
     }

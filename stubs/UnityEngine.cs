@@ -252,11 +252,7 @@ namespace UnityEngine
 
     public struct Quaternion { }
 
-    public struct Color
-    {
-        public float r, g, b, a;
-        public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    }
+    public struct Color { public float r, g, b, a; }
 
     public static class LayerMask
     {

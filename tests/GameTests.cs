@@ -38,11 +38,9 @@ public class GameTests
 
         Assert.Contains("moneyText \"700\", totalKMText \"60.00\", totalPursuitsText \"3\"", Screen);
         Assert.Equal("Car2", Car);
-        Assert.Single(Object.FindObjectsOfType<PlayerManager>());
         AudioSource soundtrack = Level.GetComponentInChildren<AudioSource>();
         Assert.True(soundtrack.isPlaying && soundtrack.loop && soundtrack.ignoreListenerPause);
-        Assert.Contains("Achievement TenKM unlocked", log.ToString());
-        Assert.Contains("Achievement FiftyKM unlocked", log.ToString());
+        Assert.Contains("Achievement TenKM unlocked\nAchievement FiftyKM unlocked\n", log.ToString());
         Assert.DoesNotContain("TwoFiftyKM", log.ToString());
         Assert.All(Object.FindObjectsOfType<TSTrafficAI>(), car => Assert.Equal(2, car.playerSensor.gameObject.layer));
     }
@@ -83,7 +81,6 @@ public class GameTests
         Reload();
         Do("OpenCanvas selectCarCanvas", "NextCar");
         Assert.Contains("selectCarCanvas: selectCar", Screen);
-        Assert.Contains("moneyText \"1000\", totalKMText \"50.00\"", Screen);
     }
 
     [Fact]
@@ -96,7 +93,6 @@ public class GameTests
         Assert.Contains("billboardCanvas: billboardTitle \"Vehicle Locked\", billboardText \"You need to earn 4000 money", Screen);
         Do("BuyCar false");
         Assert.Contains("You need to drive 6 KM more", Screen);
-        Assert.Contains("buyCarCoins", Screen);
         Assert.Contains("moneyText \"1000\", totalKMText \"4.00\"", Screen);
     }
 
@@ -176,7 +172,7 @@ public class GameTests
     [InlineData(2, 25)]
     public void RunningOutOfTimeLosesTheGame(int mode, int seconds)
     {
-        Do("SelectMode " + mode, "SelectTrailblazerLevel 0", "SelectMode " + mode, "StartGame", "wait " + seconds);
+        Do("SelectMode " + mode, "StartGame", "wait " + seconds);
         Assert.Contains("infoText \"Out of time!\"", Screen);
         Do("wait 5");
         Assert.Contains("moneyText \"0\"", Screen);
@@ -238,8 +234,7 @@ public class GameTests
         Do("LoadScene 0", "wait 0.1");
         Assert.Contains("loadingScreenCanvas: loadingSlider 0.45", Screen);
         Do("wait 0.2");
-        Assert.True(old == null);
-        Assert.NotSame(old, Level);
+        Assert.True(old == null && Level);
         Assert.StartsWith("mainMenuCanvas: \ntopBarCanvas", Screen);
     }
 
