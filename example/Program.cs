@@ -31,6 +31,7 @@ public static class Game
         T car = Add<T>(name, null, false);
         car.transform.position = new Vector3(0f, 0f, z);
         car.gameObject.AddComponent<RCC_CarControllerV3>().AIController = AIController;
+        car.gameObject.AddComponent<Collider>();
         return car;
     }
 
@@ -81,8 +82,6 @@ public static class Game
             KMToUnlock = car.Item3,
             unlocked = car.Item2 == 0
         }).ToArray();
-        foreach (VehicleData.Vehicle vehicle in vehicleData.vehicles)
-            vehicle.vehicle.gameObject.AddComponent<Collider>();
 
         Add<RCC_Camera>("RCCCamera").pivot = New("pivot", GameObject.Find("RCCCamera"));
         Add<CameraCarSelection>("CameraCarSelection");
@@ -100,7 +99,7 @@ public static class Game
         billboard.descriptionUI = Add<Text>("billboardText", billboard.content);
 
         GameObject lamp = New("Lamp");
-        lamp.AddComponent<Light>().color = new Color { r = 1f, g = 0.8f, b = 0.5f, a = 1f };
+        lamp.AddComponent<Light>().color = new Color { r = 1f, g = 0.8f, b = 0.5f };
         lamp.AddComponent<LensFlare>();
         lamp.AddComponent<LensFlareBrightness>();
     }

@@ -178,7 +178,7 @@ namespace UnityEngine
                 b.started = true;
                 Call(b, "Start");
             }
-            foreach (MonoBehaviour b in behaviours.Where(b => b.enabled && !b.destroyed && b.gameObject.activeInHierarchy))
+            foreach (MonoBehaviour b in behaviours.Where(b => b.started && b.enabled && b.gameObject.activeInHierarchy))
                 Call(b, "Update");
 
             SceneManagement.SceneManager.Step();
