@@ -141,18 +141,19 @@ public static class Game
                 case null:
                     break;
                 case "wait":
-                    frames = Math.Max(1, (int)Math.Round(float.Parse(arg, CultureInfo.InvariantCulture) / FrameLength));
+                    frames = Math.Max(1, (int)Math.Round(Number(arg) / FrameLength));
                     break;
                 case "traffic":
                     Slider slider = GameObject.Find("trafficSlider").GetComponent<Slider>();
-                    slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
-                    Object.FindObjectOfType<LevelManager>().TrafficCarsAmout(slider);
+                    slider.value = Number(arg);
+                    LevelManager.Instance.TrafficCarsAmout(slider);
                     break;
                 case "drive":
-                    RCC_SceneManager.Instance.activePlayerVehicle.inputSpeed = float.Parse(arg, CultureInfo.InvariantCulture);
+                    RCC_SceneManager.Instance.activePlayerVehicle.inputSpeed = Number(arg);
                     break;
                 case "hit":
-                    Hit(arg.Split(' ')[0], float.Parse(arg.Split(' ')[1], CultureInfo.InvariantCulture));
+                    string[] hit = arg.Split(' ');
+                    Hit(hit[0], Number(hit[1]));
                     break;
                 default:
                     Press(words[0], arg);
@@ -165,6 +166,8 @@ public static class Game
         }
         Run(frames);
     }
+
+    static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
     static void Hit(string name, float speed)
     {
