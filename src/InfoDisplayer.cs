@@ -28,6 +28,7 @@ public class InfoDisplayer : MonoBehaviour
         content.SetActive(true);
         descriptionUI.text = description;
 
+        StopCoroutine("CloseDelayed");
         StartCoroutine("CloseDelayed");
     }
 

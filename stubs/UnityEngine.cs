@@ -117,16 +117,19 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             MethodInfo method = GetType().GetMethod(methodName, PlayerLoop.Flags);
-            Coroutine coroutine = new Coroutine { owner = this, routine = (IEnumerator)method.Invoke(this, null) };
+            Coroutine coroutine = new Coroutine { owner = this, name = methodName, routine = (IEnumerator)method.Invoke(this, null) };
             PlayerLoop.coroutines.Add(coroutine);
             coroutine.Step();
             return coroutine;
         }
+
+        public void StopCoroutine(string methodName) => PlayerLoop.coroutines.RemoveAll(c => c.owner == this && c.name == methodName);
     }
 
     public sealed class Coroutine
     {
         internal MonoBehaviour owner;
+        internal string name;
         internal IEnumerator routine;
         internal float wait;
 
