@@ -463,7 +463,6 @@ public class LevelManager : MonoBehaviour
     {
         gameStarted = false;
 
-        RCC_CarControllerV3 activeVeh = FindObjectOfType<RCC_CarControllerV3>();
         RCC.DeRegisterPlayerVehicle();
 
         if (success == true)
